@@ -552,8 +552,8 @@ namespace TEDS
                 case 0:
                     int temp_inner = temp - 16;
                     int len = Convert.ToInt32(binaryStr.Substring(temp_inner, 16), 2);
-                    // Sensitivity = 1E-6 × 1.0002^n, so n = 65535 gives about 4.916 V/Pa.
-                    double sensibility_1 = ToConRelRes(0.000_001, 0.000_1, len);
+                    // Sensitivity = 1E-5 × 1.0002^n, so n = 65534 gives about 4.916 V/Pa.
+                    double sensibility_1 = ToConRelRes(0.000_01, 0.000_1, len);
                     select_ext_func.Properties = new List<Property>();
                     select_ext_func.Properties.Add(
                         new Property()
@@ -602,7 +602,7 @@ namespace TEDS
 
                     int temp_inner_3 = temp_inner_2 - 16;
                     int sensibility_2_temp1 = Convert.ToInt32(binaryStr.Substring(temp_inner_3, 16), 2);
-                    double sensibility_2 = ToConRelRes(0.000_001, 0.000_1, sensibility_2_temp1);
+                    double sensibility_2 = ToConRelRes(0.000_01, 0.000_1, sensibility_2_temp1);
                     select_ext_func.Properties.Add(
                         new Property()
                         {
@@ -618,7 +618,7 @@ namespace TEDS
 
                     int temp_inner_4 = temp_inner_3 - 16;
                     int sensibility_3_temp1 = Convert.ToInt32(binaryStr.Substring(temp_inner_4, 16), 2);
-                    double sensibility_3 = ToConRelRes(0.000_001, 0.000_1, sensibility_3_temp1);
+                    double sensibility_3 = ToConRelRes(0.000_01, 0.000_1, sensibility_3_temp1);
                     select_ext_func.Properties.Add(
                         new Property()
                         {

@@ -91,7 +91,7 @@ namespace TEDS.Tests
 
             TEDSDriver teds = TEDSDriver.ResolverTEDSData(buffer);
 
-            AssertClose(1E-6 * Math.Pow(1.0002, 65534), teds.Sensibility);
+            AssertClose(1E-5 * Math.Pow(1.0002, 65534), teds.Sensibility);
             Assert.Equal("V/Pa", teds.Unit);
         }
 
