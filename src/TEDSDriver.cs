@@ -69,6 +69,8 @@ namespace TEDS
 
         public BasicTeds BasicTeds { get; set; }
 
+        public Template Template { get; set; }
+
         /// <summary>
         /// 传感灵敏度
         /// </summary>
@@ -101,6 +103,7 @@ namespace TEDS
 
             //解析模版部分
             Template template = ResolverTemplateTEDS(binaryStr);
+            result.Template = template;
 
             //解析灵敏度
             if (template != null)
@@ -387,7 +390,7 @@ namespace TEDS
                 Name = "%ACDCCoupling",
                 Description = "AC or DC coupling",
                 Units = "-",
-                Value = "0",
+                Value = "1",
                 Datatype = "double",
                 Bits = 0,
                 DataRange = "Assign = 1, “AC”"
@@ -515,7 +518,7 @@ namespace TEDS
             {
                 Name = "%MeasID",
                 Description = "Measurement location ID",
-                Units = "days",
+                Units = "-",
                 Value = measLocId_value.ToString(),
                 Datatype = "uint",
                 Bits = 11,
@@ -689,9 +692,7 @@ namespace TEDS
             {
                 int offsetInner_1 = offset_inner - 10;
                 int testGain = Convert.ToInt32(binaryStr.Substring(offsetInner_1, 10), 2);
-                // The gain is stored as 0.1 × n, positive, even though the range text says
-                // negative.
-                double testGainValue = ToConRes(0, 0.1, testGain);
+                double testGainValue = ToConRes(0, -0.1, testGain);
                 select_sys_test_avail.Properties = new List<Property>();
                 select_sys_test_avail.Properties.Add(
                     new Property()
@@ -884,7 +885,7 @@ namespace TEDS
 
                 int offsetInner_8 = offsetInner_7 - 6;
                 int TF_KPr2_temp = Convert.ToInt32(binaryStr.Substring(offsetInner_8, 6), 2);
-                double TF_KPr2 = ToConRelRes(10_000, 0.01, TF_KPr2_temp);
+                double TF_KPr2 = ToConRelRes(10_000, 0.03, TF_KPr2_temp);
                 select_trans_func_spec.Properties.Add(new Property
                 {
                     Name = "%TF_KPr",
