@@ -59,6 +59,11 @@ namespace TEDS.Tests
             Assert.Equal(1, double.Parse(actual) / expected, 9);
         }
 
+        private static Property Find(List<Property> properties, string name)
+        {
+            return properties.Find(t => t.Name == name);
+        }
+
         [Fact]
         public void BasicTedsDecodesEachField()
         {
@@ -103,11 +108,6 @@ namespace TEDS.Tests
             Assert.Equal(0.35 * 1.035 * 1.035, TEDSDriver.ToConRelRes(0.35, 0.0175, 2), 12);
             Assert.Equal(new DateTime(1999, 1, 1), TEDSDriver.ToDateTime(365));
             Assert.Equal("CA@", TEDSDriver.ToChr5("000110000111111"));
-        }
-
-        private static Property Find(List<Property> properties, string name)
-        {
-            return properties.Find(t => t.Name == name);
         }
 
         /// <summary>
@@ -173,7 +173,7 @@ namespace TEDS.Tests
         }
 
         [Fact]
-        public void ForceSensorAndShortBufferReportNoSensitivity()
+        public void ForceSensorReportsNoSensitivityAndAShortBufferThrows()
         {
             TEDSDriver force = TEDSDriver.ResolverTEDSData(TedsPacker.Basic(32, 25).Put(1, 1).Bytes);
 
