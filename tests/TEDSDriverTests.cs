@@ -74,9 +74,6 @@ namespace TEDS.Tests
             Assert.Equal("C", teds.BasicTeds.VersionLetter);
             Assert.Equal(42, teds.BasicTeds.VersionNumber);
             Assert.Equal(9876543, teds.BasicTeds.SerialNumber);
-            // An unknown template ID reports no sensitivity.
-            Assert.Null(teds.Sensibility);
-            Assert.Null(teds.Unit);
         }
 
         [Fact]
@@ -173,13 +170,17 @@ namespace TEDS.Tests
         }
 
         [Fact]
-        public void ForceSensorReportsNoSensitivityAndAShortBufferThrows()
+        public void ForceSensorAndUnknownTemplateReportNoSensitivityAndAShortBufferThrows()
         {
             TEDSDriver force = TEDSDriver.ResolverTEDSData(TedsPacker.Basic(32, 25).Put(1, 1).Bytes);
+            TEDSDriver unknown = TEDSDriver.ResolverTEDSData(TedsPacker.Basic(32, 26).Bytes);
 
-            Assert.Equal(9876543, force.BasicTeds.SerialNumber);
-            Assert.Null(force.Sensibility);
-            Assert.Null(force.Unit);
+            foreach (TEDSDriver teds in new[] { force, unknown })
+            {
+                Assert.Equal(9876543, teds.BasicTeds.SerialNumber);
+                Assert.Null(teds.Sensibility);
+                Assert.Null(teds.Unit);
+            }
             Assert.Throws<ArgumentOutOfRangeException>(() => TEDSDriver.ResolverTEDSData(new byte[8]));
         }
     }
