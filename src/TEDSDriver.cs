@@ -98,7 +98,7 @@ namespace TEDS
             TEDSDriver result = new TEDSDriver();
 
             //解析通用部分
-            result.BasicTeds = ResolverBaseicTEDS(binaryStr);
+            result.BasicTeds = ResolverBasicTEDS(binaryStr);
 
 
             //解析模版部分
@@ -166,7 +166,7 @@ namespace TEDS
             return result;
         }
 
-        private static BasicTeds ResolverBaseicTEDS(string binaryStr)
+        private static BasicTeds ResolverBasicTEDS(string binaryStr)
         {
             BasicTeds basicTeds = new BasicTeds();
 
@@ -345,17 +345,17 @@ namespace TEDS
             });
 
             temp_offset = temp_offset - 6;
-            int _weigth_temp = Convert.ToInt32(binaryStr.Substring(temp_offset, 6), 2);
+            int weight_temp = Convert.ToInt32(binaryStr.Substring(temp_offset, 6), 2);
 
             // Weight = 0.1 × 1.2^n with n from 0 to 63, which gives 0.1 up to about 8114.
-            double weigth_value = ToConRelRes(0.1, 0.1, _weigth_temp);
+            double weight_value = ToConRelRes(0.1, 0.1, weight_temp);
 
             template.Properties.Add(new Property()
             {
                 Name = "%Weight",
                 Description = "Transducer weight",
                 Units = "-",
-                Value = weigth_value.ToString(),
+                Value = weight_value.ToString(),
                 Datatype = "double",
                 Bits = 6,
                 DataRange = "ConRelRes (0.1 to 8114, ±10%)"
@@ -791,8 +791,8 @@ namespace TEDS
                 });
                 offsetInTrans += 1;
 
-                int offsetinner_2 = offsetInner_1 - 7;
-                int TF_HP_S_temp_1 = Convert.ToInt32(binaryStr.Substring(offsetinner_2, 7), 2);
+                int offsetInner_2 = offsetInner_1 - 7;
+                int TF_HP_S_temp_1 = Convert.ToInt32(binaryStr.Substring(offsetInner_2, 7), 2);
                 // Cut-off = 0.005 × 1.1^n, so n = 127 gives about 821 Hz.
                 double TF_HP_S_1 = ToConRelRes(0.005, 0.05, TF_HP_S_temp_1);
                 select_trans_func_spec.Properties.Add(new Property
@@ -807,7 +807,7 @@ namespace TEDS
                 });
                 offsetInTrans += 7;
 
-                int offsetInner_3 = offsetinner_2 - 8;
+                int offsetInner_3 = offsetInner_2 - 8;
                 int TF_HP_S_temp_2 = Convert.ToInt32(binaryStr.Substring(offsetInner_3, 8), 2);
                 double TF_HP_S_2 = ToConRelRes(0.05, 0.01, TF_HP_S_temp_2);
                 select_trans_func_spec.Properties.Add(new Property
@@ -971,13 +971,13 @@ namespace TEDS
             });
 
             int offset_4 = offset_3 - 11;
-            uint meashId = Convert.ToUInt32(binaryStr.Substring(offset_4, 11), 2);
+            uint measId = Convert.ToUInt32(binaryStr.Substring(offset_4, 11), 2);
             template.Properties.Add(new Property()
             {
                 Name = "%MeasID",
                 Description = "Measurement location ID",
                 Units = "-",
-                Value = meashId.ToString(),
+                Value = measId.ToString(),
                 Datatype = "uint",
                 Bits = 11,
                 DataRange = "UNINT"
