@@ -234,13 +234,13 @@ namespace TEDS
             // This is the 1-bit transducer-type selector, located just before the template ID.
             int temp = binaryStr.Length - 8 - 64 - 10 - 1;
 
-            int interSelect = Convert.ToInt32(binaryStr.Substring(temp, 1), 2);
-            EnumAccelerationOrForce enumAccelerationOrForce = (EnumAccelerationOrForce)interSelect;
+            int transducerType = Convert.ToInt32(binaryStr.Substring(temp, 1), 2);
+            EnumAccelerationOrForce enumAccelerationOrForce = (EnumAccelerationOrForce)transducerType;
 
             Select select_transducerType = new Select()
             {
                 Description = "Transducer Type",
-                Case = interSelect,
+                Case = transducerType,
                 Casedescription = enumAccelerationOrForce.ToString(),
                 Bits = 1
             };
@@ -258,25 +258,25 @@ namespace TEDS
 
                     temp_inner = temp - 1;
 
-                    int temp_innerSelect_Ex = Convert.ToInt32(binaryStr.Substring(temp_inner, 1), 2);
+                    int ext_func = Convert.ToInt32(binaryStr.Substring(temp_inner, 1), 2);
 
                     select_transducerType.InnerSelect = new Select()
                     {
                         Description = "Extended Functionality",
-                        Case = temp_innerSelect_Ex,
+                        Case = ext_func,
                         Casedescription = "None",
                         Bits = 1
                     };
                     len_for_transType++;
 
-                    if (temp_innerSelect_Ex == 0)
+                    if (ext_func == 0)
                     {
                         temp_inner = temp_inner - 16;
-                        int _inner_temp = Convert.ToInt32(binaryStr.Substring(temp_inner, 16), 2);
+                        int sensitivity_temp = Convert.ToInt32(binaryStr.Substring(temp_inner, 16), 2);
 
                         // Sensitivity is 5E-7 × (1 + 0.0003)^n. For n = 0 this gives 5E-7, and for
                         // n = 65535 it gives about 172, matching the stated range.
-                        double sensitivity = ToConRelRes(0.000_000_5, 0.000_15, _inner_temp);
+                        double sensitivity = ToConRelRes(0.000_000_5, 0.000_15, sensitivity_temp);
 
                         select_transducerType.InnerSelect.Properties = new List<Property>();
                         select_transducerType.InnerSelect.Properties.Add(
@@ -296,10 +296,10 @@ namespace TEDS
 
                         temp_inner = temp_inner - 8;
 
-                        int _inner_TF_HP_S_temp = Convert.ToInt32(binaryStr.Substring(temp_inner, 8), 2);
+                        int TF_HP_S_temp = Convert.ToInt32(binaryStr.Substring(temp_inner, 8), 2);
 
                         // Cut-off = 0.005 × 1.06^n, so n = 255 gives roughly 13 kHz.
-                        double TF_HP_S = ToConRelRes(0.005, 0.03, _inner_TF_HP_S_temp);
+                        double TF_HP_S = ToConRelRes(0.005, 0.03, TF_HP_S_temp);
 
                         select_transducerType.InnerSelect.Properties.Add(new Property()
                         {
@@ -399,14 +399,14 @@ namespace TEDS
             // Sign lies directly before the 6-bit weight field.
             int temp_offset_sign = temp_offset - 1;
 
-            int temp_offset_sign_value = Convert.ToInt32(binaryStr.Substring(temp_offset_sign, 1), 2);
+            int sign_value = Convert.ToInt32(binaryStr.Substring(temp_offset_sign, 1), 2);
 
             template.Properties.Add(new Property()
             {
                 Name = "%Sign",
                 Description = "Polarity (sign)",
                 Units = "-",
-                Value = temp_offset_sign_value.ToString(),
+                Value = sign_value.ToString(),
                 Datatype = "double",
                 Bits = 1,
                 DataRange = "Enumeration: positive ⏐ negative"
@@ -423,16 +423,16 @@ namespace TEDS
                 Bits = 1
             });
 
-            int temp_ex = 0;
+            int len_for_transFunc = 0;
 
             // When the transfer-function bit is 1, 38 bits are skipped rather than decoded, so
             // only the reference frequency and later fields are read.
             if (transfer_spec != 0)
             {
-                temp_ex = 32 + 6;
+                len_for_transFunc = 32 + 6;
             }
 
-            int offset_inner = temp_offset_transfer_spec - temp_ex - 8;
+            int offset_inner = temp_offset_transfer_spec - len_for_transFunc - 8;
 
             int Reffreq_temp = Convert.ToInt32(binaryStr.Substring(offset_inner, 8), 2);
 
@@ -548,15 +548,15 @@ namespace TEDS
 
             // This holds the bits consumed by the extended-functionality branch: 16 for case 0 and
             // 35 for case 1.
-            int temp_offset = 0;
+            int len_for_extFunc = 0;
 
             switch (ext_func)
             {
                 case 0:
                     int temp_inner = temp - 16;
-                    int len = Convert.ToInt32(binaryStr.Substring(temp_inner, 16), 2);
+                    int sensibility_1_temp = Convert.ToInt32(binaryStr.Substring(temp_inner, 16), 2);
                     // Sensitivity = 1E-5 × 1.0002^n, so n = 65534 gives about 4.916 V/Pa.
-                    double sensibility_1 = ToConRelRes(0.000_01, 0.000_1, len);
+                    double sensibility_1 = ToConRelRes(0.000_01, 0.000_1, sensibility_1_temp);
                     select_ext_func.Properties = new List<Property>();
                     select_ext_func.Properties.Add(
                         new Property()
@@ -569,7 +569,7 @@ namespace TEDS
                             Bits = 16,
                             DataRange = "ConRelRes (10E-6 to 4.916, ±0.01%)"
                         });
-                    temp_offset += 16;
+                    len_for_extFunc += 16;
                     break;
                 case 1:
                     int temp_inner_1 = temp - 2;
@@ -586,7 +586,7 @@ namespace TEDS
                             Bits = 2,
                             DataRange = "UNINT (00: no, 1:low, 2: high)"
                         });
-                    temp_offset += 2;
+                    len_for_extFunc += 2;
 
                     int temp_inner_2 = temp_inner_1 - 1;
                     uint passive = Convert.ToUInt32(binaryStr.Substring(temp_inner_2, 1), 2);
@@ -601,11 +601,11 @@ namespace TEDS
                             Bits = 1,
                             DataRange = ""
                         });
-                    temp_offset += 1;
+                    len_for_extFunc += 1;
 
                     int temp_inner_3 = temp_inner_2 - 16;
-                    int sensibility_2_temp1 = Convert.ToInt32(binaryStr.Substring(temp_inner_3, 16), 2);
-                    double sensibility_2 = ToConRelRes(0.000_01, 0.000_1, sensibility_2_temp1);
+                    int sensibility_2_temp = Convert.ToInt32(binaryStr.Substring(temp_inner_3, 16), 2);
+                    double sensibility_2 = ToConRelRes(0.000_01, 0.000_1, sensibility_2_temp);
                     select_ext_func.Properties.Add(
                         new Property()
                         {
@@ -617,11 +617,11 @@ namespace TEDS
                             Bits = 16,
                             DataRange = "ConRelRes (10E-6 to 4.916, ±0.01%)"
                         });
-                    temp_offset += 16;
+                    len_for_extFunc += 16;
 
                     int temp_inner_4 = temp_inner_3 - 16;
-                    int sensibility_3_temp1 = Convert.ToInt32(binaryStr.Substring(temp_inner_4, 16), 2);
-                    double sensibility_3 = ToConRelRes(0.000_01, 0.000_1, sensibility_3_temp1);
+                    int sensibility_3_temp = Convert.ToInt32(binaryStr.Substring(temp_inner_4, 16), 2);
+                    double sensibility_3 = ToConRelRes(0.000_01, 0.000_1, sensibility_3_temp);
                     select_ext_func.Properties.Add(
                         new Property()
                         {
@@ -633,7 +633,7 @@ namespace TEDS
                             Bits = 16,
                             DataRange = "ConRelRes (10E-6 to 4.916, ±0.01%)"
                         });
-                    temp_offset += 16;
+                    len_for_extFunc += 16;
                     break;
             }
 
@@ -641,7 +641,7 @@ namespace TEDS
 
             // The reference frequency follows the extended-functionality block, whichever case was
             // taken.
-            int offset = temp - temp_offset - 8;
+            int offset = temp - len_for_extFunc - 8;
             int Reffreq_temp = Convert.ToInt32(binaryStr.Substring(offset, 8), 2);
 
             double Reffreq = ToConRelRes(0.35, 0.0175, Reffreq_temp);
@@ -686,7 +686,7 @@ namespace TEDS
 
             // This counts bits consumed by the optional system-test block: 22 when it is present,
             // otherwise 0.
-            int offset_interner = 0;
+            int len_for_sysTest = 0;
 
             if (sys_test_avail != 0 && sys_test_avail == 1)
             {
@@ -705,7 +705,7 @@ namespace TEDS
                         Bits = 10,
                         DataRange = "ConRes (0 to –102.2, step 0.1)"
                     });
-                offset_interner += 10;
+                len_for_sysTest += 10;
 
                 int offsetInner_2 = offsetInner_1 - 2;
                 MicType micType = (MicType)Convert.ToInt32(binaryStr.Substring(offsetInner_2, 2), 2);
@@ -720,7 +720,7 @@ namespace TEDS
                         Bits = 2,
                         DataRange = "Enum: Free | Press | Random | Other"
                     });
-                offset_interner += 2;
+                len_for_sysTest += 2;
 
                 int offsetInner_3 = offsetInner_2 - 2;
                 MicSize micSize = (MicSize)Convert.ToInt32(binaryStr.Substring(offsetInner_3, 2), 2);
@@ -735,7 +735,7 @@ namespace TEDS
                         Bits = 2,
                         DataRange = "Enum: 1\" | 1 / 2\" | 1/4\" | 1 / 8\""
                     });
-                offset_interner += 2;
+                len_for_sysTest += 2;
 
                 int offsetInner_4 = offsetInner_3 - 8;
                 int equi_vol = Convert.ToInt32(binaryStr.Substring(offsetInner_4, 8), 2);
@@ -753,11 +753,11 @@ namespace TEDS
                         DataRange = "ConRes (0 to 254E-9, step 1E-9)"
                     });
 
-                offset_interner += 8;
+                len_for_sysTest += 8;
             }
 
             // The transfer-function bit follows the system-test block.
-            int offset_tsn = offset_inner - offset_interner - 1;
+            int offset_tsn = offset_inner - len_for_sysTest - 1;
 
             int TransferFuncSpec = Convert.ToInt32(binaryStr.Substring(offset_tsn, 1), 2);
 
@@ -773,7 +773,7 @@ namespace TEDS
 
             // This counts the bits in the optional transfer-function block: 60 when present,
             // otherwise 0.
-            int offsetInTrans = 0;
+            int len_for_transFunc = 0;
             if (TransferFuncSpec != 0 && TransferFuncSpec == 1)
             {
                 int offsetInner_1 = offset_tsn - 1;
@@ -789,7 +789,7 @@ namespace TEDS
                     Bits = 1,
                     DataRange = "Enum: Actuator; Corrected"
                 });
-                offsetInTrans += 1;
+                len_for_transFunc += 1;
 
                 int offsetInner_2 = offsetInner_1 - 7;
                 int TF_HP_S_temp_1 = Convert.ToInt32(binaryStr.Substring(offsetInner_2, 7), 2);
@@ -805,7 +805,7 @@ namespace TEDS
                     Bits = 7,
                     DataRange = "ConRelRes (0.005 to 821, ±5%)"
                 });
-                offsetInTrans += 7;
+                len_for_transFunc += 7;
 
                 int offsetInner_3 = offsetInner_2 - 8;
                 int TF_HP_S_temp_2 = Convert.ToInt32(binaryStr.Substring(offsetInner_3, 8), 2);
@@ -820,7 +820,7 @@ namespace TEDS
                     Bits = 8,
                     DataRange = "ConRelRes(0.05 to 7.6, ±1 %)"
                 });
-                offsetInTrans += 8;
+                len_for_transFunc += 8;
 
                 int offsetInner_4 = offsetInner_3 - 7;
                 int TF_SP_temp = Convert.ToInt32(binaryStr.Substring(offsetInner_4, 7), 2);
@@ -835,7 +835,7 @@ namespace TEDS
                     Bits = 7,
                     DataRange = "ConRelRes (5 to 700, ±2%)"
                 });
-                offsetInTrans += 7;
+                len_for_transFunc += 7;
 
                 int offsetInner_5 = offsetInner_4 - 8;
                 int TF_SZm_temp = Convert.ToInt32(binaryStr.Substring(offsetInner_5, 8), 2);
@@ -850,7 +850,7 @@ namespace TEDS
                     Bits = 8,
                     DataRange = "ConRelRes (1 to 2.1, ±0.15%)"
                 });
-                offsetInTrans += 8;
+                len_for_transFunc += 8;
 
                 int offsetInner_6 = offsetInner_5 - 8;
                 int TF_KPr_temp = Convert.ToInt32(binaryStr.Substring(offsetInner_6, 8), 2);
@@ -866,7 +866,7 @@ namespace TEDS
                     Bits = 8,
                     DataRange = "ConRelRes (2k to 306k, ±1%)"
                 });
-                offsetInTrans += 8;
+                len_for_transFunc += 8;
 
                 int offsetInner_7 = offsetInner_6 - 8;
                 int TF_KPq_temp = Convert.ToInt32(binaryStr.Substring(offsetInner_7, 8), 2);
@@ -881,7 +881,7 @@ namespace TEDS
                     Bits = 8,
                     DataRange = "ConRelRes (0.2 to 31, ±1%)"
                 });
-                offsetInTrans += 8;
+                len_for_transFunc += 8;
 
                 int offsetInner_8 = offsetInner_7 - 6;
                 int TF_KPr2_temp = Convert.ToInt32(binaryStr.Substring(offsetInner_8, 6), 2);
@@ -896,7 +896,7 @@ namespace TEDS
                     Bits = 6,
                     DataRange = "ConRelRes (10k to 371k, ±3%)"
                 });
-                offsetInTrans += 6;
+                len_for_transFunc += 6;
 
                 int offsetInner_9 = offsetInner_8 - 7;
                 int TF_KPq2_temp = Convert.ToInt32(binaryStr.Substring(offsetInner_9, 7), 2);
@@ -911,12 +911,12 @@ namespace TEDS
                     Bits = 7,
                     DataRange = "ConRelRes (0.2 to 309, ±3%)"
                 });
-                offsetInTrans += 7;
+                len_for_transFunc += 7;
             }
 
             // Sign follows the transfer-function block. The calibration fields after it use fixed
             // widths of 16, 15, 12 and 11 bits.
-            int offset_inner1 = offset_tsn - offsetInTrans - 1;
+            int offset_inner1 = offset_tsn - len_for_transFunc - 1;
 
             SignEnum signEnum = (SignEnum)Convert.ToInt32(binaryStr.Substring(offset_inner1, 1), 2);
             template.Properties.Add(new Property
@@ -1015,8 +1015,8 @@ namespace TEDS
             string chr5 = "";
             for (int i = 0; i < bitString.Length; i += 5)
             {
-                var ints = Convert.ToInt32(bitString.Substring(i, 5), 2);
-                chr5 += Chr5Values[ints];
+                var index = Convert.ToInt32(bitString.Substring(i, 5), 2);
+                chr5 += Chr5Values[index];
             }
 
             return chr5;
