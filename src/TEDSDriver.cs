@@ -88,12 +88,10 @@ namespace TEDS
                 // Each byte becomes exactly 8 characters, most significant bit first, so the
                 // string is 8 × buffer.Length long. Every offset below assumes this fixed width;
                 // dropping the padding would shift every field.
-                string ss = Convert.ToString(buffer[i], 2).PadLeft(8, '0');
-                builder.Append(ss);
+                builder.Append(Convert.ToString(buffer[i], 2).PadLeft(8, '0'));
             }
 
             string binaryStr = builder.ToString();
-            int len = binaryStr.Length;
 
             TEDSDriver result = new TEDSDriver();
 
@@ -147,17 +145,7 @@ namespace TEDS
                     result.Sensibility = sensProperty.Value;
                     if (!string.IsNullOrEmpty(sensProperty.Units))
                     {
-                        if (sensProperty.Units.Contains("/"))
-                        {
-                            // This rebuilds the same text around the first '/'. The result always
-                            // equals Units itself.
-                            result.Unit = sensProperty.Units.Substring(0, sensProperty.Units.IndexOf('/')) + "/"
-                                      + sensProperty.Units.Substring(sensProperty.Units.IndexOf('/') + 1);
-                        }
-                        else
-                        {
-                            result.Unit = sensProperty.Units;
-                        }
+                        result.Unit = sensProperty.Units;
                     }
                 }
 
@@ -254,9 +242,7 @@ namespace TEDS
             switch (enumAccelerationOrForce)
             {
                 case EnumAccelerationOrForce.Acceleration:
-                    int temp_inner = 0;
-
-                    temp_inner = temp - 1;
+                    int temp_inner = temp - 1;
 
                     int ext_func = Convert.ToInt32(binaryStr.Substring(temp_inner, 1), 2);
 
@@ -485,7 +471,6 @@ namespace TEDS
 
             // 15 bits hold three 5-bit characters.
             offset_inner = offset_inner - 15;//CHR5
-            binaryStr.Substring(offset_inner, 15);
             string chr5 = ToChr5(binaryStr.Substring(offset_inner, 15));
 
             template.Properties.Add(new Property()
@@ -493,7 +478,7 @@ namespace TEDS
                 Name = "%CalInitials",
                 Description = "Calibration initials",
                 Units = "-",
-                Value = chr5.ToString(),
+                Value = chr5,
                 Datatype = "string",
                 Bits = 15,
                 DataRange = "CHR5"
@@ -688,7 +673,7 @@ namespace TEDS
             // otherwise 0.
             int len_for_sysTest = 0;
 
-            if (sys_test_avail != 0 && sys_test_avail == 1)
+            if (sys_test_avail == 1)
             {
                 int offsetInner_1 = offset_inner - 10;
                 int testGain = Convert.ToInt32(binaryStr.Substring(offsetInner_1, 10), 2);
@@ -774,7 +759,7 @@ namespace TEDS
             // This counts the bits in the optional transfer-function block: 60 when present,
             // otherwise 0.
             int len_for_transFunc = 0;
-            if (TransferFuncSpec != 0 && TransferFuncSpec == 1)
+            if (TransferFuncSpec == 1)
             {
                 int offsetInner_1 = offset_tsn - 1;
                 RespType respType = (RespType)Convert.ToInt32(binaryStr.Substring(offsetInner_1, 1), 2);
