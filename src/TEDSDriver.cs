@@ -179,7 +179,7 @@ namespace TEDS
             basicTeds.VersionNumber = Convert.ToInt32(binaryStr.Substring(temp, 6), 2);
 
             temp = temp - 24;
-            // 24 bits fit in Int32 without overflow. A buffer shorter than 72 bytes' worth of bits
+            // 24 bits fit in Int32 without overflow. A buffer shorter than 72 bits
             // makes Substring throw here, since temp becomes negative.
             basicTeds.SerialNumber = Convert.ToInt32(binaryStr.Substring(temp, 24), 2);
 
@@ -439,7 +439,7 @@ namespace TEDS
             offset_inner = offset_inner - 5;
             int RefTemp_temp = Convert.ToInt32(binaryStr.Substring(offset_inner, 5), 2);
             // Reference temperature = 15 + 0.5 × n, so n = 0 gives 15 °C and n = 30 gives 30 °C.
-            // The values 31 gives 30.5.
+            // The value 31 gives 30.5.
             double RefTemp_value = ToConRes(15, 0.5, RefTemp_temp);
 
             template.Properties.Add(new Property()
